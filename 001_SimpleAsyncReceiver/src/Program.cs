@@ -1,0 +1,40 @@
+using System;
+using IXSALIA.Infrastructure.Gateway;
+using IXSALIA.Infrastructure.Gateway.Converter;
+
+namespace SimpleAsyncReceiver
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            var processer = new MessageProcessor();
+            using (var gatewayFactory = new GatewayFactory())
+            {
+                // The factory is disposed as soon as this call returns.
+                gatewayFactory.GetAsyncReceiver("orderReceiver",processer.ConsumeMessage);
+            }
+        }
+    }
+
+    class MessageProcessor:IMessageConsumer
+    {
+        public void ConsumeMessage(Message message,RabbitMQ.Client.IModel channel,DeliveryHeader header)
+        {
+            try
+            {
+                // Any exception from conversion skips the ack and falls to the reject below, which
+                // requeues the message, so a message that always fails conversion is redelivered
+                // repeatedly.
+                string messageForConsole=MessageToStringConverter.Convert(message);
+                //ack
+                channel.BasicAck(header.DeliveryTag,false);
+            }
+            catch (Exception)
+            {
+                //err
+                channel.BasicReject(header.DeliveryTag,true);
+            }
+        }
+    }
+}

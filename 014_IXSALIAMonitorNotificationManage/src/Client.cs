@@ -1,0 +1,12 @@
+namespace IXSALIA.Monitor.NotificationManager
+{
+    /// <summary>
+    /// Has only an empty constructor and holds no state.
+    /// </summary>
+    class Client
+    {
+        public Client()
+        {
+        }
+    }
+}
