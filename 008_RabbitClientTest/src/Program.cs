@@ -13,7 +13,8 @@ namespace RabbitClient_Test
             ConnectionFactory factory = new ConnectionFactory();
             factory.UserName = "guest";
             factory.Password = "guest";
-            factory.Endpoint = new AmqpTcpEndpoint("broker.example");
+            // The BrokerHost app setting names the broker; without it the original host is used.
+            factory.Endpoint = new AmqpTcpEndpoint(System.Configuration.ConfigurationManager.AppSettings["BrokerHost"] ?? "broker.example");
             
             IConnection connection = factory.CreateConnection();
             IModel channel = connection.CreateModel();

@@ -1,6 +1,7 @@
 namespace Sample.Configuration.AMQP.Gateway {
     using System;
     using System.Configuration;
+    using IXSALIA.Infrastructure.Gateway;
     using RabbitMQ.Client;
     using Sample.Configuration.AMQP.Admin;
     using Sample.Configuration.AMQP.Config;

@@ -92,7 +92,7 @@ namespace IXSALIA.Infrastructure.Gateway
             // AggregateException.
             Parallel.For(0, connections.ConnectionList.Count, i =>
             {
-                ConnectionFactory item = connections.ConnectionList[i];
+                Config.ConnectionFactory item = connections.ConnectionList[i];
                 RabbitMQ.Client.ConnectionFactory connectionFactory = new RabbitMQ.Client.ConnectionFactory
                 {
                     Endpoint = new AmqpTcpEndpoint(item.Server), 
@@ -138,7 +138,7 @@ namespace IXSALIA.Infrastructure.Gateway
         public IPublisher GetPublisher(string PublisherName, ConvertToMessage converter)
         {
             ConnectionSection connections = this.GetConfigSection();
-            Publisher item = connections.PublisherList[PublisherName];
+            Config.Publisher item = connections.PublisherList[PublisherName];
 
             if (item == null)
             {

@@ -63,7 +63,7 @@ namespace IXSALIA.Monitor.LogService
             // Start does nothing while a receiver is already held.
             if (receiver == null)
             {
-                logger = IXSALIA.Monitor.LogManager.Logger.Get();
+                logger = IXSALIA.Monitor.LogManager.Logger.Get("IXSALIA.Monitor.LogService");
                 
                 // Each Start begins the window that resetCounter checks. The failure count clears
                 // only when an error arrives more than 10 minutes after the latest Start.

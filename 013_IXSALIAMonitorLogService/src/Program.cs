@@ -12,7 +12,7 @@ namespace IXSALIA.Monitor.LogService
         {
             // The switches match case-insensitively anywhere in the arguments. With neither, the
             // controller runs in this process and Main returns when Start returns.
-            if (args.Any(val => val.Equals("/install", StringComparison.OrdinalIgnoreCase))) UtilitiesHelper.Install(typeof(Program));
+            if (args.Any(val => val.Equals("/install", StringComparison.OrdinalIgnoreCase))) UtilitiesHelper.Install(typeof(Program), true);
              else if (args.Any(val => val.Equals("/uninstall", StringComparison.OrdinalIgnoreCase))) UtilitiesHelper.Install(typeof(Program), false);
               else
                     {

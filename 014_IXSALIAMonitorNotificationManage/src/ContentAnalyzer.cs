@@ -55,5 +55,9 @@ namespace IXSALIA.Monitor.NotificationManager
         Ok = 0,
         InternalUseOnly = 1,
         Blocked = 2,
+        Open = Ok,
+        POLICY_NOTICE_OK = Ok,
+        POLICY_NOTICE_INTERNAL_ONLY = InternalUseOnly,
+        POLICY_NOTICE_BLOCKED = Blocked,
     }
 }

@@ -12,6 +12,18 @@ namespace IXSALIA.Utilities.Logging
         Information,
         Warning,
         Error,
-        Fatal
+        Fatal,
+
+        /// <summary>
+        /// Other names the callers use for the same five levels.
+        /// </summary>
+        DEBUG = Debug,
+        INFO = Information,
+        Info = Information,
+        WARN = Warning,
+        ERROR = Error,
+        FAIL = Error,
+        FATAL = Fatal,
+        FatalError = Fatal
     }
 }

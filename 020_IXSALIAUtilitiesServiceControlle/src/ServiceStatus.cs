@@ -10,6 +10,18 @@ namespace IXSALIA.Utilities.Service.Controller
         InProgress,
         Disabled,
         Recovering,
-        Initiated
+        Initiated,
+        Running,
+        Started,
+        Cleaning,
+        Unknown,
+        Initializing,
+        Ready,
+        Stopping,
+        BusFailure,
+        Busy,
+        Active,
+        Idle,
+        Initialized
     }
 }

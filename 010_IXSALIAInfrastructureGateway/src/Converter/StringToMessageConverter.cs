@@ -1,7 +1,7 @@
 namespace IXSALIA.Infrastructure.Gateway.Converter
 {
     using System;
-    using System.Collections;
+    using System.Collections.Generic;
     using RabbitMQ.Client;
     using System.Text;
 
@@ -68,7 +68,7 @@ namespace IXSALIA.Infrastructure.Gateway.Converter
             // Create the Properties and Body of the message
             IBasicProperties properties = channel.CreateBasicProperties();
             // Headers start as an empty table rather than null.
-            properties.Headers = new Hashtable();
+            properties.Headers = new Dictionary<string, object>();
             // An unknown CharSet throws here, at conversion time, not when the property is set.
             // With UTF-8, "héllo" becomes 6 bytes, because é takes 2.
             byte[] encodedText = Encoding.GetEncoding(this.CharSet).GetBytes((string)packetToSend);

@@ -1,6 +1,7 @@
 namespace IXSALIA.Infrastructure.Gateway.Stubs
 {
-    using System.Collections;
+    using System;
+    using System.Collections.Generic;
     using RabbitMQ.Client;
     using RabbitMQ.Client.Events;
 
@@ -47,7 +48,11 @@ namespace IXSALIA.Infrastructure.Gateway.Stubs
             {
             }
         }
-        public event CallbackExceptionEventHandler CallbackException;
+        public event EventHandler<CallbackExceptionEventArgs> CallbackException;
+        public event EventHandler<ConnectionBlockedEventArgs> ConnectionBlocked;
+        public event EventHandler<ConnectionRecoveryErrorEventArgs> ConnectionRecoveryError;
+        public event EventHandler<EventArgs> ConnectionUnblocked;
+        public event EventHandler<EventArgs> RecoverySucceeded;
         public ushort ChannelMax
         {
             get
@@ -56,13 +61,53 @@ namespace IXSALIA.Infrastructure.Gateway.Stubs
             }
         }
 
-        public IDictionary ClientProperties
+        public IDictionary<string, object> ClientProperties
         {
             get
             {
                 // A new empty table on each read, so anything a caller adds is not kept.
-                return new Hashtable();
+                return new Dictionary<string, object>();
             }
+        }
+
+        public string ClientProvidedName
+        {
+            get
+            {
+                return null;
+            }
+        }
+
+        public ConsumerWorkService ConsumerWorkService
+        {
+            get
+            {
+                return null;
+            }
+        }
+
+        public int LocalPort
+        {
+            get
+            {
+                return 0;
+            }
+        }
+
+        public int RemotePort
+        {
+            get
+            {
+                return 0;
+            }
+        }
+
+        public void HandleConnectionBlocked(string reason)
+        {
+        }
+
+        public void HandleConnectionUnblocked()
+        {
         }
 
         public void Close(ushort reasonCode, string reasonText, int timeout)
@@ -90,7 +135,7 @@ namespace IXSALIA.Infrastructure.Gateway.Stubs
                 return new ShutdownEventArgs(ShutdownInitiator.Application, 200, "test");
             }
         }
-        public event ConnectionShutdownEventHandler ConnectionShutdown;
+        public event EventHandler<ShutdownEventArgs> ConnectionShutdown;
 
         public IModel CreateModel()
         {
@@ -150,7 +195,7 @@ namespace IXSALIA.Infrastructure.Gateway.Stubs
             }
         }
 
-        public IDictionary ServerProperties
+        public IDictionary<string, object> ServerProperties
         {
             get
             {
@@ -158,7 +203,7 @@ namespace IXSALIA.Infrastructure.Gateway.Stubs
             }
         }
 
-        public IList ShutdownReport
+        public IList<ShutdownReportEntry> ShutdownReport
         {
             get
             {

@@ -51,7 +51,7 @@ namespace IXSALIA.Utilities.Notifications.Converter
             // Readers check this value, so a converter with another CharSet produces messages that
             // ConvertMessageToObject refuses.
             properties.ContentEncoding = this.CharSet;
-            properties.Headers = new Dictionary<string, string>();
+            properties.Headers = new Dictionary<string, object>();
             //Adding the notification type
             properties.Headers.Add("type", notification.GetType().ToString());
             Message returnObject = new Message();
