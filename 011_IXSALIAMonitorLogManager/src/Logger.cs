@@ -43,7 +43,7 @@ namespace IXSALIA.Monitor.LogManager
 
             string [] splitted = name.Split('.');
             if (splitted.Length == 1)//this should never happen because we imposed a namespacing pattern. 
-                return logRoot + "\\" + "InCorrectNamespaceDump" + "\\" + name + ".log";
+                return logRoot + "\\" + "InCorrectNamespaceDump";
             StringBuilder sb = new StringBuilder(logRoot);
             for (int i = 0;  i < splitted.Length - 1; i++)
             {

@@ -10,10 +10,12 @@ namespace IXSALIA.Monitor.LogService
     {
         private static void Main(string[] args)
         {
-            // The switches match case-insensitively anywhere in the arguments. With neither, the
-            // controller runs in this process and Main returns when Start returns.
+            // The switches match case-insensitively anywhere in the arguments. /service hands the
+            // LogManagerService to the service host. With none, the controller runs in this
+            // process and Main returns when Start returns.
             if (args.Any(val => val.Equals("/install", StringComparison.OrdinalIgnoreCase))) UtilitiesHelper.Install(typeof(Program), true);
              else if (args.Any(val => val.Equals("/uninstall", StringComparison.OrdinalIgnoreCase))) UtilitiesHelper.Install(typeof(Program), false);
+             else if (args.Any(val => val.Equals("/service", StringComparison.OrdinalIgnoreCase))) System.ServiceProcess.ServiceBase.Run(new LogManagerService());
               else
                     {
                         Controller c = new Controller();

@@ -105,11 +105,9 @@ namespace IXSALIA.Utilities
             exceptionString.AppendLine("StackTrace: " + ex.StackTrace);
 
             if (ex.Data.Count > 0) exceptionString.AppendLine("data");
-            // Enumerating IDictionary yields DictionaryEntry items, so each line is the entry's
-            // ToString rather than its key and value.
-            foreach (var val in ex.Data)
+            foreach (System.Collections.DictionaryEntry val in ex.Data)
             {
-                exceptionString.AppendLine(val.ToString());
+                exceptionString.AppendLine(string.Format("{0}: {1}", val.Key, val.Value));
             }
 
             // Inner exceptions are appended recursively after the outer one, so the text reads

@@ -10,7 +10,6 @@ namespace IXSALIA.Utilities.Logging
     {
         private IGatewayFactory _gf;
         private string _publisherName;
-        private IPublisher publisher;
         private bool disposed;
         public readonly string LOG_KEY_NAME = "logPublisherName";
 
@@ -56,11 +55,8 @@ namespace IXSALIA.Utilities.Logging
         public void Write(string message, LogType level)
         {
             LogToMessageConverter lc = new LogToMessageConverter(level);
-            // The publisher is created only on the first Write, so the converter built for that
-            // call's level is the one it keeps; converters built on later calls go unused.
-            if (publisher == null)
-                //lazy load publisher on first log event.
-                publisher = _gf.GetPublisher(_publisherName, new IXSALIA.Infrastructure.Gateway.ConvertToMessage(lc.ConvertObjectToMessage));
+            // Each entry is published through a converter built for its own level.
+            IPublisher publisher = _gf.GetPublisher(_publisherName, new IXSALIA.Infrastructure.Gateway.ConvertToMessage(lc.ConvertObjectToMessage));
             publisher.Publish(message);
         }
         #region IDispose&courtesy methods

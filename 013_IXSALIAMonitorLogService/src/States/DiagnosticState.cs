@@ -109,8 +109,19 @@ namespace IXSALIA.Monitor.LogService.States
             }
         }
 
+        /// <summary>
+        /// Counts this error and the others since the window opened; the count starts again once
+        /// the window is older than 10 minutes, as in the Controller.
+        /// </summary>
         private int errorsInInterval()
-        {return 1;}
+        {
+            if (stopwatch.Elapsed > TimeSpan.FromMinutes(10))
+            {
+                stopwatch.Restart();
+                counter = 0;
+            }
+            return ++counter;
+        }
 
         private bool DatabaseError(Exception e)
         {
@@ -136,7 +147,7 @@ namespace IXSALIA.Monitor.LogService.States
 
         /// <summary>
         /// The first call starts the stopwatch and returns -1. Later calls return milliseconds
-        /// since that first call, because it is never restarted.
+        /// since that first call, or since errorsInInterval last opened a new window.
         /// </summary>
         private long MilliSecondsSinceLastError()
         {

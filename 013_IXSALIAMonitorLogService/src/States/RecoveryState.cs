@@ -87,6 +87,7 @@ namespace IXSALIA.Monitor.LogService.States
         }
         public void Continue()
         {
+            isStopped = false;
             Start();
         }
 

@@ -44,7 +44,7 @@ namespace IXSALIA.Utilities.Notifications.Converter
                 throw new ArgumentException("The channel is null, a valid channel is required to create a message");
             byte[] body = null;
             IBasicProperties properties = channel.CreateBasicProperties();
-            string jsonNotification = JsonConvert.SerializeObject(notification);
+            string jsonNotification = JsonConvert.SerializeObject(notification, NotificationContractResolver.Settings);
             // CharSet must be an encoding name Encoding.GetEncoding recognises.
             body = Encoding.GetEncoding(this.CharSet).GetBytes(jsonNotification);
             properties.ContentType = NotificationConverter.CONTENT_TYPE;
@@ -74,10 +74,11 @@ namespace IXSALIA.Utilities.Notifications.Converter
             if (properties == null)
                 throw new ArgumentException("Message properties are required to convert the message to a notification");
             // Only an exact "utf-8" encoding, a JSON content type and a type header naming
-            // Notification itself are accepted; anything else throws FormatException.
+            // Notification itself are accepted; anything else throws FormatException. The broker
+            // hands a string header back as its UTF-8 bytes.
             if (properties.ContentEncoding == NotificationConverter.DEFAULT_CHAR_SET
                 && properties.ContentType == NotificationConverter.CONTENT_TYPE
-                && properties.Headers["type"].ToString() == typeof(Notification).ToString()
+                && (properties.Headers["type"] is byte[] type ? Encoding.UTF8.GetString(type) : properties.Headers["type"].ToString()) == typeof(Notification).ToString()
                 )
             {
                 return ConvertBytesToNotification(message.Body);
@@ -95,7 +96,7 @@ namespace IXSALIA.Utilities.Notifications.Converter
                 // CharSet.
                 StreamReader sr = new StreamReader(ms, charSet, false);
                 JsonTextReader reader = new JsonTextReader(sr);
-                JsonSerializer serializer = new JsonSerializer();
+                JsonSerializer serializer = JsonSerializer.Create(NotificationContractResolver.Settings);
                 // A payload that is not a Notification yields null rather than throwing.
                 returnedValue = serializer.Deserialize(reader, typeof(Notification)) as Notification;
             }
