@@ -76,5 +76,15 @@ namespace LogManager_Test
             actual = Logger_Accessor.ConvertToPath(nspace);
             Assert.AreEqual(expected, actual);
         }
+
+        /// <summary>
+        ///ConvertToPath: a name without a dot goes to the dump folder, an empty name is refused
+        ///</summary>
+        [TestMethod()]
+        public void ConvertToPathTest_NoNamespaceAndEmpty()
+        {
+            Assert.AreEqual(@"D:\InCorrectNamespaceDump", Logger_Accessor.ConvertToPath("HelloWorld_SampleApp"));
+            Assert.ThrowsException<System.ArgumentException>(() => Logger_Accessor.ConvertToPath(" "));
+        }
     }
 }

@@ -1,0 +1,220 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using GatewayTests;
+using IXSALIA.Infrastructure.Gateway;
+using IXSALIA.Infrastructure.Gateway.Stubs;
+using IXSALIA.Monitor.LogManager;
+using IXSALIA.Monitor.LogService;
+using IXSALIA.Monitor.LogService.States;
+using IXSALIA.Utilities.Service.Controller;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using RabbitMQ.Client.Exceptions;
+
+namespace LogServiceTests
+{
+    [TestClass]
+    public class LogServiceTests
+    {
+        private List<StateEventArgs> events;
+
+        [TestInitialize]
+        public void ListenToStates()
+        {
+            // The states report on one static event: begin each test with no other listener.
+            typeof(ServiceStateBase).GetField("StatusChanged", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            events = new List<StateEventArgs>();
+            ServiceStateBase.StatusChanged += (sender, e) => events.Add(e.EventData);
+        }
+
+        private static string Read(string path)
+        {
+            if (!File.Exists(path)) return "";
+            using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return reader.ReadToEnd();
+        }
+
+        private static int Lines(string path, string text)
+        {
+            return Read(path).Split('\n').Count(line => line.Contains(text));
+        }
+
+        [TestMethod]
+        public void LogServiceWritesTheIntegrationTestEntries()
+        {
+            const string file = "/tmp/IXSALIA/Logs/Utilities/Integration/Test.log";
+            int before = Lines(file, "INFO  test message");
+            Process service = TestBus.Start("013_IXSALIAMonitorLogService", "IXSALIA.Monitor.LogService.exe");
+            Process test = TestBus.Start("002_UtilitiesIntegrationTest", "Utilities.Integration.Test.exe");
+            try
+            {
+                Assert.IsTrue(TestBus.WaitFor(() => Lines(file, "INFO  test message") >= before + 2));
+            }
+            finally
+            {
+                TestBus.Stop(test);
+                TestBus.Stop(service);
+            }
+        }
+
+        [TestMethod]
+        public void IntegrationTestLogsAtInformationEachSecond()
+        {
+            Process test = TestBus.Start("002_UtilitiesIntegrationTest", "Utilities.Integration.Test.exe");
+            try
+            {
+                Assert.IsTrue(TestBus.WaitFor(() => TestBus.Count("logQueue") >= 2));
+            }
+            finally
+            {
+                TestBus.Stop(test);
+            }
+            foreach (var entry in TestBus.Drain("logQueue"))
+            {
+                Assert.AreEqual("test message", TestBus.Text(entry));
+                Assert.AreEqual("Utilities.Integration.Test", entry.RoutingKey);
+                Assert.AreEqual(1, entry.BasicProperties.Headers["LogLevel"]);
+            }
+        }
+
+        [TestMethod]
+        public void LogManagerServiceRunsUnderTheServiceHost()
+        {
+            Process service = TestBus.Start("013_IXSALIAMonitorLogService", "IXSALIA.Monitor.LogService.exe", "/service", true);
+            try
+            {
+                string text = "service entry " + Guid.NewGuid();
+                TestBus.Publish("logs", "Tests.Service", text, properties => properties.Headers = new Dictionary<string, object> { { "LogLevel", 3 } });
+                Assert.IsTrue(TestBus.WaitFor(() => Read("/tmp/IXSALIA/Logs/Tests/Service.log").Contains("ERROR " + text)));
+                foreach (string signal in new[] { "USR1", "USR2", "TERM" })
+                    Process.Start("kill", "-" + signal + " " + service.Id).WaitForExit();
+                Assert.IsTrue(service.WaitForExit(20000));
+            }
+            finally
+            {
+                TestBus.Stop(service);
+            }
+        }
+
+        [TestMethod]
+        public void StateControllerRecoversFromAnError()
+        {
+            var factory = new FailingOnceFactory();
+            new ServiceStateController(factory).Start();
+            CollectionAssert.AreEqual(new[] { StateEvent.Started, StateEvent.Errored, StateEvent.Diagnosed, StateEvent.Recovered, StateEvent.Started }, events.Select(e => e.state).ToArray());
+            Assert.AreEqual(Diagnostic.Unknown, events[2].stateDetails);
+            Assert.AreEqual(2, factory.Calls);
+        }
+
+        [TestMethod]
+        public void MessageHandlerWritesAtTheEntrysLevel()
+        {
+            string text = Guid.NewGuid().ToString();
+            var handler = new MessageHandler();
+            for (int level = 0; level < 5; level++)
+            {
+                var message = new IXSALIA.Infrastructure.Gateway.Converter.StringToMessageConverter().ConvertObjectToMessage(new NullModel(), text);
+                message.Properties.Headers["LogLevel"] = level;
+                message.RoutingKey = "Tests.Levels";
+                handler.ConsumeMessage(message, new NullModel(), new DeliveryHeader());
+            }
+            string[] written = Read(@"/tmp/IXSALIA/Tests\Tests\Levels.log").Split('\n').Where(line => line.Contains(text)).Select(line => line.Split(' ')[3]).ToArray();
+            CollectionAssert.AreEqual(new[] { "DEBUG", "INFO", "WARN", "ERROR", "FATAL" }, written);
+        }
+
+        [TestMethod]
+        public void ControllerDiagnosesBusErrorsAndCountsTheOthers()
+        {
+            var controller = new ExposedController();
+            Assert.AreEqual("MessageBusUnavailable", controller.Diagnosis(new AlreadyClosedException(null)));
+            for (int i = 0; i < 100; i++)
+                Assert.AreEqual("Unknown", controller.Diagnosis(new Exception("boom")));
+            Assert.AreEqual("FatalForUnknownReasons", controller.Diagnosis(new Exception("boom")));
+            // Once the window is older than 10 minutes the count starts again.
+            typeof(Stopwatch).GetField("elapsed", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(controller.Timer, TimeSpan.FromMinutes(11).Ticks);
+            Assert.AreEqual("Unknown", controller.Diagnosis(new Exception("boom")));
+        }
+
+        [TestMethod]
+        public void ControllerOnlyLogsWhileCleaning()
+        {
+            var controller = new ExposedController();
+            var statuses = new List<ServiceStatus>();
+            controller.StatusChanged += (sender, e) => statuses.Add(e.EventData);
+            controller.Interpret(new Exception("boom"));
+            Assert.AreEqual(0, statuses.Count);
+        }
+
+        [TestMethod]
+        public void DiagnosticStateTurnsFatalAtTheHundredthError()
+        {
+            var state = new DiagnosticState();
+            state.SetException(new BrokerUnreachableException(null));
+            state.Start();
+            for (int i = 0; i < 100; i++)
+            {
+                state.SetException(new Exception("boom"));
+                state.Start();
+            }
+            List<object> details = events.Select(e => e.stateDetails).ToList();
+            Assert.AreEqual(Diagnostic.MessageBusUnavailable, details[0]);
+            Assert.AreEqual(99, details.Count(detail => Diagnostic.Unknown.Equals(detail)));
+            Assert.AreEqual(Diagnostic.FatalForUnknownReasons, details.Last());
+        }
+
+        [TestMethod]
+        public void RecoveryStateRecoversStopsWhenFatalAndResumesAfterPause()
+        {
+            var state = new RecoveryState { Diagnosis = Diagnostic.Unknown };
+            state.Start();
+            state.Pause();
+            Assert.IsTrue(Task.Run(() => state.Continue()).Wait(5000));
+            state.Diagnosis = Diagnostic.FatalForUnknownReasons;
+            state.Start();
+            CollectionAssert.AreEqual(new[] { StateEvent.Recovered, StateEvent.Recovered, StateEvent.Stopped }, events.Select(e => e.state).ToArray());
+        }
+
+        private class ExposedController : Controller
+        {
+            public ExposedController()
+            {
+                logger = log4net.LogManager.GetLogger("LogServiceTests");
+                status = ServiceStatus.Cleaning;
+            }
+
+            public Stopwatch Timer
+            {
+                get { return processTimer; }
+            }
+
+            public string Diagnosis(Exception e)
+            {
+                return Diagnose(e).ToString();
+            }
+        }
+
+        private class FailingOnceFactory : IGatewayFactory
+        {
+            public int Calls;
+
+            public IAsyncConsumerProcessor GetAsyncReceiver(string ReceiverName, MessageConsumer handler)
+            {
+                if (Calls++ == 0) throw new InvalidOperationException("the bus refused the receiver");
+                return null;
+            }
+
+            public IPublisher GetPublisher(string PublisherName, ConvertToMessage converter)
+            {
+                return null;
+            }
+
+            public void Dispose()
+            {
+            }
+        }
+    }
+}
