@@ -9,7 +9,7 @@ namespace IXSALIA.Monitor.NotificationManager
         /// </summary>
         private void SendErrorNotification(ContentFlag flag)
         {
-            Logger.Write(string.Format("A notification was held back, its content is flagged {0}", flag), LogType.Error);
+            Logger.Write(string.Format("A notification was held back, its content is flagged {0}", System.Enum.GetName(typeof(ContentFlag), flag)), LogType.Error);
         }
     }
 }
