@@ -35,18 +35,10 @@ namespace MessageHandler_Test
         [TestMethod]
         public void NotificationServiceMailsAPublishedNotification()
         {
-            new GatewayFactory().Dispose();
-            var service = TestBus.Start("015_IXSALIAMonitorNotificationServic", "IXSALIA.Monitor.NotificationService.exe");
-            try
-            {
-                using (var notifier = new Notifier("notificationPublisher"))
-                    notifier.Transmit(Mail("service test", "nothing much here"));
-                Assert.IsTrue(TestBus.WaitFor(() => TestBus.Count("logQueue") > 0));
-            }
-            finally
-            {
-                TestBus.Stop(service);
-            }
+            // The service takes the notification already waiting on its queue.
+            using (var notifier = new Notifier("notificationPublisher"))
+                notifier.Transmit(Mail("service test", "nothing much here"));
+            Assert.IsTrue(TestBus.RunUntil("015_IXSALIAMonitorNotificationServic", "IXSALIA.Monitor.NotificationService.exe", () => TestBus.Count("logQueue") > 0));
             StringAssert.Contains(TestBus.Text(TestBus.Drain("logQueue").Single()), "was successfully delivered");
         }
 

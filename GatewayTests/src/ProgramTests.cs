@@ -49,15 +49,7 @@ namespace GatewayTests
         [TestMethod]
         public void HelloWorldPublishesLogsAndReportsEachPass()
         {
-            var app = TestBus.Start("004_HelloWorldSampleApp", "HelloWorld_SampleApp.exe");
-            try
-            {
-                Assert.IsTrue(TestBus.WaitFor(() => TestBus.Count("notificationQueue") > 0));
-            }
-            finally
-            {
-                TestBus.Stop(app);
-            }
+            Assert.IsTrue(TestBus.RunUntil("004_HelloWorldSampleApp", "HelloWorld_SampleApp.exe", () => TestBus.Count("notificationQueue") > 0));
             BasicGetResult order = TestBus.Drain("orderQueue").First();
             Assert.AreEqual("Hello world", TestBus.Text(order));
             Assert.AreEqual("text/plain", order.BasicProperties.ContentType);
@@ -73,15 +65,7 @@ namespace GatewayTests
         [TestMethod]
         public void MessageBusPublisherTransmitsTheDummyFile()
         {
-            var app = TestBus.Start("006_MessageBusPublisher", "MessageBusPublisher.exe");
-            try
-            {
-                Assert.IsTrue(TestBus.WaitFor(() => TestBus.Count("orderQueue") > 0));
-            }
-            finally
-            {
-                TestBus.Stop(app);
-            }
+            Assert.IsTrue(TestBus.RunUntil("006_MessageBusPublisher", "MessageBusPublisher.exe", () => TestBus.Count("orderQueue") > 0));
             BasicGetResult order = TestBus.Drain("orderQueue").First();
             Assert.AreEqual("order.uk.GAP", order.RoutingKey);
             Assert.AreEqual(File.ReadAllText(Path.Combine(TestBus.Root, "006_MessageBusPublisher", "order.xml")), TestBus.Text(order));

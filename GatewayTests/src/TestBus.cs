@@ -107,6 +107,20 @@ namespace GatewayTests
             }
         }
 
+        /// <summary>Runs a program until the condition holds, or for the wait's limit, and stops it.</summary>
+        public static bool RunUntil(string folder, string exe, Func<bool> condition)
+        {
+            Process process = Start(folder, exe);
+            try
+            {
+                return WaitFor(condition);
+            }
+            finally
+            {
+                Stop(process);
+            }
+        }
+
         public static void Stop(Process process)
         {
             if (!process.HasExited)

@@ -64,15 +64,7 @@ namespace LogServiceTests
         [TestMethod]
         public void IntegrationTestLogsAtInformationEachSecond()
         {
-            Process test = TestBus.Start("002_UtilitiesIntegrationTest", "Utilities.Integration.Test.exe");
-            try
-            {
-                Assert.IsTrue(TestBus.WaitFor(() => TestBus.Count("logQueue") >= 2));
-            }
-            finally
-            {
-                TestBus.Stop(test);
-            }
+            Assert.IsTrue(TestBus.RunUntil("002_UtilitiesIntegrationTest", "Utilities.Integration.Test.exe", () => TestBus.Count("logQueue") >= 2));
             foreach (var entry in TestBus.Drain("logQueue"))
             {
                 Assert.AreEqual("test message", TestBus.Text(entry));
