@@ -99,7 +99,7 @@ namespace IXSALIA.Utilities
         {
             if (ex == null) throw new ArgumentException("The parameter ex has to be passed to the method");
 
-            StringBuilder exceptionString = new StringBuilder(ex.Message);
+            StringBuilder exceptionString = new StringBuilder().AppendLine(ex.Message);
             exceptionString.AppendLine("Source: " + ex.Source);
             exceptionString.AppendLine("TargetSite: " + ex.TargetSite);
             exceptionString.AppendLine("StackTrace: " + ex.StackTrace);
