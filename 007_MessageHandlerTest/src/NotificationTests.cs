@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Net.Mail;
 using System.Text;
@@ -43,6 +44,26 @@ namespace MessageHandler_Test
         }
 
         [TestMethod]
+        public void NotificationManagerServiceRunsUnderTheServiceHost()
+        {
+            using (var notifier = new Notifier("notificationPublisher"))
+                notifier.Transmit(Mail("service host test", "nothing much here"));
+            Process service = TestBus.Start("015_IXSALIAMonitorNotificationServic", "IXSALIA.Monitor.NotificationService.exe", "/service", true);
+            try
+            {
+                Assert.IsTrue(TestBus.WaitFor(() => TestBus.Count("logQueue") > 0));
+                StringAssert.Contains(TestBus.Text(TestBus.Drain("logQueue").Single()), "was successfully delivered");
+                foreach (string signal in new[] { "USR1", "USR2", "TERM" })
+                    Process.Start("kill", "-" + signal + " " + service.Id).WaitForExit();
+                Assert.IsTrue(service.WaitForExit(20000));
+            }
+            finally
+            {
+                TestBus.Stop(service);
+            }
+        }
+
+        [TestMethod]
         public void ExceptionManagerLogsAndNotifies()
         {
             var log = new RecordingLog();
@@ -51,6 +72,7 @@ namespace MessageHandler_Test
             using (var notifier = new Notifier("notificationPublisher"))
                 Assert.IsTrue(new ExceptionManager(log, notifier).ManageException(exception, LogType.Warning));
             Assert.AreEqual(LogType.Warning, log.Entries.Single().Key);
+            StringAssert.StartsWith(log.Entries.Single().Value, "order failed" + Environment.NewLine + "Source: ");
             StringAssert.Contains(log.Entries.Single().Value, "order: 42");
 
             Assert.IsTrue(TestBus.WaitFor(() => TestBus.Count("notificationQueue") > 0));

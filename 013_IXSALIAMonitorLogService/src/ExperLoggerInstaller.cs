@@ -29,6 +29,15 @@ namespace IXSALIA.Monitor.LogService
         {
 
         }
+        /// <summary>
+        /// 	The service host starts the exe with the /service switch
+        /// </summary>
+        protected override void OnBeforeInstall(System.Collections.IDictionary savedState)
+        {
+            Context.Parameters["assemblypath"] = "\"" + Context.Parameters["assemblypath"] + "\" /service";
+            base.OnBeforeInstall(savedState);
+        }
+
         protected override void Dispose( bool disposing )
         {
             if( disposing && (components != null) )

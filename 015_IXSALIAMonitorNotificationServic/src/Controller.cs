@@ -97,6 +97,11 @@ namespace IXSALIA.Monitor.NotificationService
             this.receiver = null;
             this.SendStatusEvent(IXSALIA.Utilities.Service.Controller.ServiceStatus.Stopped);
             if (this.mh != null) this.mh.Dispose();
+            // Closing the gateway's and the logger's connections ends the consuming Start; the
+            // next Start opens new ones.
+            if (this.GatewayFactory != null) ((IDisposable)this.GatewayFactory).Dispose();
+            this.GatewayFactory = null;
+            if (this.logger != null) this.logger.Dispose();
         }
 
         public void Pause()
@@ -141,7 +146,7 @@ namespace IXSALIA.Monitor.NotificationService
                     if (ExceptionCounter++ < 100)
                         Start();
                     else                    
-                        logger.Write(e.Message, LogType.Fatal);
+                        using (Logger fatal = new Logger(this.logPublisher)) fatal.Write(e.Message, LogType.Fatal);
                 }
             }            
         }

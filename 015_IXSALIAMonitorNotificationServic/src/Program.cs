@@ -8,8 +8,9 @@ namespace IXSALIA.Monitor.NotificationService
     static class Program
     {
         /// <summary>
-        /// The /install and /uninstall switches are matched case-insensitively; with no matching
-        /// switch the controller is built and started in-process.
+        /// The /install, /uninstall and /service switches are matched case-insensitively; /service
+        /// hands the NotificationManagerService to the service host. With no matching switch the
+        /// controller is built and started in-process.
         /// </summary>
         static void Main(string[] args)
         {
@@ -20,6 +21,10 @@ namespace IXSALIA.Monitor.NotificationService
             else if (args.Any(val => val.Equals("/uninstall", StringComparison.OrdinalIgnoreCase)))
             {
                 UtilitiesHelper.Install(typeof (Program), false);
+            }
+            else if (args.Any(val => val.Equals("/service", StringComparison.OrdinalIgnoreCase)))
+            {
+                System.ServiceProcess.ServiceBase.Run(new NotificationManagerService());
             }
             else
             {
