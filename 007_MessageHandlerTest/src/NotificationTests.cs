@@ -53,9 +53,7 @@ namespace MessageHandler_Test
             {
                 Assert.IsTrue(TestBus.WaitFor(() => TestBus.Count("logQueue") > 0));
                 StringAssert.Contains(TestBus.Text(TestBus.Drain("logQueue").Single()), "was successfully delivered");
-                foreach (string signal in new[] { "USR1", "USR2", "TERM" })
-                    Process.Start("kill", "-" + signal + " " + service.Id).WaitForExit();
-                Assert.IsTrue(service.WaitForExit(20000));
+                Assert.IsTrue(TestBus.PauseContinueAndStop(service));
             }
             finally
             {

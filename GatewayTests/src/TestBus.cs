@@ -121,6 +121,14 @@ namespace GatewayTests
             }
         }
 
+        /// <summary>Pauses, continues and stops a program run under mono-service; true if it then ends.</summary>
+        public static bool PauseContinueAndStop(Process service)
+        {
+            foreach (string signal in new[] { "USR1", "USR2", "TERM" })
+                Process.Start("kill", "-" + signal + " " + service.Id).WaitForExit();
+            return service.WaitForExit(20000);
+        }
+
         public static void Stop(Process process)
         {
             if (!process.HasExited)

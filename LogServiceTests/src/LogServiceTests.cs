@@ -82,9 +82,7 @@ namespace LogServiceTests
                 string text = "service entry " + Guid.NewGuid();
                 TestBus.Publish("logs", "Tests.Service", text, properties => properties.Headers = new Dictionary<string, object> { { "LogLevel", 3 } });
                 Assert.IsTrue(TestBus.WaitFor(() => Read("/tmp/IXSALIA/Logs/Tests/Service.log").Contains("ERROR " + text)));
-                foreach (string signal in new[] { "USR1", "USR2", "TERM" })
-                    Process.Start("kill", "-" + signal + " " + service.Id).WaitForExit();
-                Assert.IsTrue(service.WaitForExit(20000));
+                Assert.IsTrue(TestBus.PauseContinueAndStop(service));
             }
             finally
             {
