@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Net.Mail;
 using System.Text;
+using System.Threading;
 using GatewayTests;
 using IXSALIA.Infrastructure.Gateway;
 using IXSALIA.Infrastructure.Gateway.Stubs;
@@ -53,7 +54,18 @@ namespace MessageHandler_Test
             {
                 Assert.IsTrue(TestBus.WaitFor(() => TestBus.Count("logQueue") > 0));
                 StringAssert.Contains(TestBus.Text(TestBus.Drain("logQueue").Single()), "was successfully delivered");
-                Assert.IsTrue(TestBus.PauseContinueAndStop(service));
+                // Paused, the service holds a notification until it continues; the host takes the
+                // signal on its own thread, so it gets a second first.
+                TestBus.Signal(service, "USR1");
+                Thread.Sleep(1000);
+                using (var notifier = new Notifier("notificationPublisher"))
+                    notifier.Transmit(Mail("paused service test", "nothing much here"));
+                Assert.IsFalse(TestBus.WaitFor(() => TestBus.Count("logQueue") > 0, 5));
+                TestBus.Signal(service, "USR2");
+                Assert.IsTrue(TestBus.WaitFor(() => TestBus.Count("logQueue") > 0));
+                StringAssert.Contains(TestBus.Text(TestBus.Drain("logQueue").Single()), "was successfully delivered");
+                TestBus.Signal(service, "TERM");
+                Assert.IsTrue(service.WaitForExit(20000));
             }
             finally
             {

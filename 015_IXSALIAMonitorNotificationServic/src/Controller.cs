@@ -109,7 +109,7 @@ namespace IXSALIA.Monitor.NotificationService
             if (this.status == ServiceStatus.Ready)
             {
                 this.status = ServiceStatus.Stopping;
-                this.SendStatusEvent(IXSALIA.Utilities.Service.Controller.ServiceStatus.Stopping);
+                this.SendStatusEvent(IXSALIA.Utilities.Service.Controller.ServiceStatus.Paused);
             }
         }
 

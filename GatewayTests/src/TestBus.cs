@@ -125,8 +125,13 @@ namespace GatewayTests
         public static bool PauseContinueAndStop(Process service)
         {
             foreach (string signal in new[] { "USR1", "USR2", "TERM" })
-                Process.Start("kill", "-" + signal + " " + service.Id).WaitForExit();
+                Signal(service, signal);
             return service.WaitForExit(20000);
+        }
+
+        public static void Signal(Process service, string signal)
+        {
+            Process.Start("kill", "-" + signal + " " + service.Id).WaitForExit();
         }
 
         public static void Stop(Process process)
