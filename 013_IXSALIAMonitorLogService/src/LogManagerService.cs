@@ -77,6 +77,7 @@ namespace IXSALIA.Monitor.LogService
         private void InitializeComponent()
         {
             this.ServiceName = "LogManagerService";
+            this.CanPauseAndContinue = true;
         }
     }
 }
