@@ -11,8 +11,9 @@ namespace SimpleAsyncReceiver
             var processer = new MessageProcessor();
             using (var gatewayFactory = new GatewayFactory())
             {
-                // The factory is disposed as soon as this call returns.
                 gatewayFactory.GetAsyncReceiver("orderReceiver",processer.ConsumeMessage);
+                // The receiver consumes on its own threads until the program is ended.
+                System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
             }
         }
     }

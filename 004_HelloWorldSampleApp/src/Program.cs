@@ -26,6 +26,7 @@ namespace HelloWorld_SampleApp
 			}
 			catch(Exception){
 				Console.WriteLine(string.Format("Program {0} failed to initialize, exception thrown:", UtilitiesHelper.GetMyProgramFullName()));
+				throw;
 			}
 		}
 

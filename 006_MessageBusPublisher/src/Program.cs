@@ -29,6 +29,8 @@ namespace MessageBusPublisher
                 {
                     case "receiver":
                         factory.GetAsyncReceiver("orderReceiver", processor.ConsumeMessage);
+                        // The receiver consumes on its own threads until the program is ended.
+                        Thread.Sleep(Timeout.Infinite);
                         break;
                     case "transmitter":
                     default:

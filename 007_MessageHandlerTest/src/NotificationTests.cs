@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net.Mail;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using GatewayTests;
 using IXSALIA.Infrastructure.Gateway;
 using IXSALIA.Infrastructure.Gateway.Stubs;
@@ -125,23 +126,53 @@ namespace MessageHandler_Test
         }
 
         [TestMethod]
-        public void HandlerSkipsWhenStoppedSendsWhenActiveAndHoldsFlaggedMail()
+        public void MissingSettingGivesItsDefault()
+        {
+            Assert.AreEqual("NA", IXSALIA.Utilities.Common.UtilitiesHelper.GetConfigValue("missingSetting", "NA", false));
+        }
+
+        [TestMethod]
+        public void HandlerRequeuesWhenStoppedSendsInTurnWhenReadyAndHoldsFlaggedMail()
         {
             var log = new RecordingLog();
             var handler = new MessageHandler("localhost", log);
             var converter = new NotificationConverter();
+            var channel = new RecordingModel();
+            // Stopped stays stopped: nothing is sent and each message goes back to the queue.
             handler.OnChange(this, new EventArgs<ServiceStatus>(ServiceStatus.Stopped));
-            handler.ConsumeMessage(converter.ConvertObjectToMessage(new NullModel(), Mail("stopped", "nothing much here")), new NullModel(), new DeliveryHeader { DeliveryTag = 1 });
+            for (ulong tag = 1; tag <= 2; tag++)
+                handler.ConsumeMessage(converter.ConvertObjectToMessage(new NullModel(), Mail("stopped", "nothing much here")), channel, new DeliveryHeader { DeliveryTag = tag });
             Assert.AreEqual(0, log.Entries.Count);
+            Assert.AreEqual(2, channel.Requeued);
 
-            // Each consumed message leaves the handler Active.
-            handler.ConsumeMessage(converter.ConvertObjectToMessage(new NullModel(), Mail("active", "nothing much here")), new NullModel(), new DeliveryHeader { DeliveryTag = 2 });
-            Assert.IsTrue(TestBus.WaitFor(() => log.Entries.Any(entry => entry.Value == "the message 2 was successfully delivered")));
+            // A message that follows another closely waits for the first send to complete.
+            handler.OnChange(this, new EventArgs<ServiceStatus>(ServiceStatus.Ready));
+            for (ulong tag = 3; tag <= 4; tag++)
+                handler.ConsumeMessage(converter.ConvertObjectToMessage(new NullModel(), Mail("ready", "nothing much here")), new NullModel(), new DeliveryHeader { DeliveryTag = tag });
+            CollectionAssert.AreEqual(new[] { "the message 3 was successfully delivered", "the message 4 was successfully delivered" }, log.Entries.Select(entry => entry.Value).ToArray());
 
-            handler.ConsumeMessage(converter.ConvertObjectToMessage(new NullModel(), Mail("flagged", "credit card 411121454632168", "buyer@competitor.com")), new NullModel(), new DeliveryHeader { DeliveryTag = 3 });
+            handler.ConsumeMessage(converter.ConvertObjectToMessage(new NullModel(), Mail("flagged", "credit card 411121454632168", "buyer@competitor.com")), new NullModel(), new DeliveryHeader { DeliveryTag = 5 });
             KeyValuePair<LogType, string> heldBack = log.Entries.Last();
             Assert.AreEqual(LogType.Error, heldBack.Key);
             StringAssert.Matches(heldBack.Value, new System.Text.RegularExpressions.Regex("held back, its content is flagged (Blocked|POLICY_NOTICE_BLOCKED)$"));
+        }
+
+        [TestMethod]
+        public void HandlerHoldsWhilePausedWithoutNesting()
+        {
+            var log = new RecordingLog();
+            var handler = new MessageHandler("localhost", log);
+            var converter = new NotificationConverter();
+            foreach (int seconds in new[] { 1, 3 })
+            {
+                handler.OnChange(this, new EventArgs<ServiceStatus>(ServiceStatus.Paused));
+                var consuming = Task.Run(() => handler.ConsumeMessage(converter.ConvertObjectToMessage(new NullModel(), Mail("paused", "nothing much here")), new NullModel(), new DeliveryHeader()));
+                Assert.IsFalse(consuming.Wait(seconds * 1000 + 200));
+                handler.OnChange(this, new EventArgs<ServiceStatus>(ServiceStatus.Ready));
+                Assert.IsTrue(consuming.Wait(20000));
+            }
+            // The longer pause leaves the send no deeper in the stack.
+            Assert.AreEqual(log.Frames[0], log.Frames[1]);
         }
 
         [TestMethod]
@@ -191,9 +222,22 @@ namespace MessageHandler_Test
                 get { return Queue.ToList(); }
             }
 
+            public readonly List<int> Frames = new List<int>();
+
             public void Write(string message, LogType level)
             {
+                Frames.Add(new StackTrace().FrameCount);
                 Queue.Enqueue(new KeyValuePair<LogType, string>(level, message));
+            }
+        }
+
+        private class RecordingModel : NullModel, IModel
+        {
+            public int Requeued;
+
+            public new void BasicReject(ulong deliveryTag, bool requeue)
+            {
+                if (requeue) Requeued++;
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using System.Threading.Tasks;
 using IXSALIA.Infrastructure.Gateway;
 using IXSALIA.Infrastructure.Gateway.Converter;
 using Sample.Configuration.AMQP.Gateway;
@@ -22,14 +21,13 @@ namespace Sample.Configuration.AMQP.Example
                 foreach (string text in texts)
                     publisher.Publish(text);
 
-                // The receiver blocks while it consumes, so it runs beside this thread; disposing
-                // the manager closes its channel.
-                Task.Factory.StartNew(() => manager.GetAsyncReceiver((message, channel, header) =>
+                // The receiver consumes on its own threads; disposing the manager closes its channel.
+                manager.GetAsyncReceiver((message, channel, header) =>
                 {
                     Console.WriteLine(MessageToStringConverter.Convert(message));
                     channel.BasicAck(header.DeliveryTag, false);
                     received.Signal();
-                }));
+                });
                 received.Wait();
             }
         }

@@ -50,18 +50,7 @@ namespace IXSALIA.Infrastructure.Gateway
                 var _task = System.Threading.Tasks.Task.Factory.StartNew(() => MessageProcessor.MessageReceiver(channel, Queue, _handler));
                 _tasks.Add(_task);
             }
-
-            try
-            {
-                // The constructor blocks here until every worker ends, which happens only when its
-                // channel is lost or closed.
-                System.Threading.Tasks.Task.WaitAll(_tasks.ToArray());
-            }
-            catch (AggregateException ex)
-            {
-                // Flattening reports nested worker failures as a single list of inner exceptions.
-                throw ex.Flatten();
-            }
+            // The constructor returns while the workers consume, so the caller can Stop them.
         }
 
         public void Stop()

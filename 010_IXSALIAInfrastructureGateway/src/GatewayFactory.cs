@@ -2,6 +2,7 @@ namespace IXSALIA.Infrastructure.Gateway
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Configuration;
     using System.Threading.Tasks;
     using Admin;
@@ -229,9 +230,9 @@ namespace IXSALIA.Infrastructure.Gateway
                     this.disposed = true;
                 }
             }
-            catch (AlreadyClosedException)
+            catch (AggregateException e) when (e.InnerExceptions.All(inner => inner is AlreadyClosedException))
             {
-                // Already closed
+                // Already closed: Parallel.ForEach hands the close failures on wrapped.
             }
             
             // Members are cleared on every call, so the factory cannot hand out publishers or

@@ -56,6 +56,11 @@ namespace IXSALIA.Infrastructure.Gateway
                     // We were doing a Dequeue method call when we lost the channel.  That"s fine, just stop the thread.
                     break;
                 }
+                catch (System.IO.EndOfStreamException)
+                {
+                    // A closed channel ends the Dequeue this way too.
+                    break;
+                }
             }
         }
     }

@@ -32,19 +32,19 @@ namespace IXSALIA.Monitor.LogManager
             switch(level)
             {
                 case IXSALIA.Utilities.Logging.LogType.DEBUG:
-                    logger.DebugFormat(message);
+                    logger.Debug(message);
                     break;
                 case IXSALIA.Utilities.Logging.LogType.ERROR:
-                    logger.ErrorFormat(message);
+                    logger.Error(message);
                     break;
                 case IXSALIA.Utilities.Logging.LogType.FATAL:
-                    logger.FatalFormat(message);
+                    logger.Fatal(message);
                     break;
                 case IXSALIA.Utilities.Logging.LogType.INFO:
-                    logger.InfoFormat(message);
+                    logger.Info(message);
                     break;
                 case IXSALIA.Utilities.Logging.LogType.WARN:
-                    logger.WarnFormat(message);
+                    logger.Warn(message);
                     break;
             }
 
@@ -61,7 +61,8 @@ namespace IXSALIA.Monitor.LogManager
         }
         private void Dispose(bool disposing)
         {
-            if(!disposed)
+            // The finalizer leaves log4net running: it serves the whole process.
+            if(disposing && !disposed)
                 log4net.LogManager.Shutdown();
             disposed=true;
         }

@@ -79,8 +79,8 @@ namespace IXSALIA.Monitor.LogService
                 }
                 catch (Exception e)
                 {
-                    // Recover and Restart call Start again from inside this catch, so repeated
-                    // failures nest on the same stack.
+                    // Restart calls Start again from inside this catch; Recover retries on a new
+                    // thread, so a long bus outage does not nest on this stack.
                     Interpret(e);
                 }
             }
@@ -93,9 +93,13 @@ namespace IXSALIA.Monitor.LogService
             SendStatusEvent(ServiceStatus.Cleaning);
             if (receiver != null)
                 receiver.Stop();
+            receiver = null;
 
             mh.Dispose();
-            ((IDisposable)GatewayFactory).Dispose();
+            // The next Start opens a new factory; Stop may come before Start has made one.
+            if (GatewayFactory != null)
+                ((IDisposable)GatewayFactory).Dispose();
+            GatewayFactory = null;
         }
 
         public void Restart()
@@ -153,7 +157,7 @@ namespace IXSALIA.Monitor.LogService
             if (status != ServiceStatus.Cleaning)
             {
                 Thread.Sleep(1000);
-                Start();    
+                new Thread(Start).Start();
             }
             
         }

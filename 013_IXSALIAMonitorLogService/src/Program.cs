@@ -12,7 +12,7 @@ namespace IXSALIA.Monitor.LogService
         {
             // The switches match case-insensitively anywhere in the arguments. /service hands the
             // LogManagerService to the service host. With none, the controller runs in this
-            // process and Main returns when Start returns.
+            // process until it is ended.
             if (args.Any(val => val.Equals("/install", StringComparison.OrdinalIgnoreCase))) UtilitiesHelper.Install(typeof(Program), true);
              else if (args.Any(val => val.Equals("/uninstall", StringComparison.OrdinalIgnoreCase))) UtilitiesHelper.Install(typeof(Program), false);
              else if (args.Any(val => val.Equals("/service", StringComparison.OrdinalIgnoreCase))) System.ServiceProcess.ServiceBase.Run(new LogManagerService());
@@ -20,6 +20,7 @@ namespace IXSALIA.Monitor.LogService
                     {
                         Controller c = new Controller();
                         c.Start();
+                        Thread.Sleep(Timeout.Infinite);
                     }
         }
     }

@@ -81,7 +81,9 @@ namespace IXSALIA.Monitor.LogService
 
                 case StateEvent.Recovered:
                     ChangeState(runningState);   
-                    runningState.Start();
+                    // The restart runs on a new thread, so a long outage does not nest one attempt
+                    // inside another.
+                    new System.Threading.Thread(runningState.Start).Start();
                 break;
 
                 case StateEvent.Stopped:
@@ -140,9 +142,11 @@ namespace IXSALIA.Monitor.LogService
         protected void Dispose(bool disposing)
         {
             if (!disposed) {
+               ServiceStateBase.StatusChanged -= ServiceStateBase_StatusChanged;
                runningState.Dispose();
                diagnosticState.Dispose();
                recoveryState.Dispose();
+               disposed = true;
             }
         }
         #endregion

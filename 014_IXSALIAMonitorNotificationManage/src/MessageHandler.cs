@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Net.Mail;
 using System.Threading;
 using System.Threading.Tasks;
@@ -58,7 +59,7 @@ namespace IXSALIA.Monitor.NotificationManager
             string safe = UtilitiesHelper.GetConfigValue(SafeHostListAppSetting, "NA", false);
             UtilitiesHelper.ValidateValue(safe, @"([A-Z0-9.-]+\.[A-Z]{2,4}\s*(,|;)?)+");
             SafeHostList = new List<string>();
-            SafeHostList.AddRange(safe.Split(new char[] { ',', ';' }));
+            SafeHostList.AddRange(safe.Split(new char[] { ',', ';' }).Select(host => host.Trim()));
         }
 
         ~MessageHandler()
@@ -81,8 +82,8 @@ namespace IXSALIA.Monitor.NotificationManager
 
 
         /// <summary>
-        /// Each delivery is acknowledged only after ProcessMessage returns. SendAsync only starts
-        /// the send, so the ack comes before the SMTP outcome is known.
+        /// Each delivery is acknowledged only after ProcessMessage returns, once its send has
+        /// completed; one that arrives while the service is stopped goes back to the queue.
         /// </summary>
         public void ConsumeMessage(Message message, RabbitMQ.Client.IModel channel, DeliveryHeader header)
         {
@@ -99,7 +100,10 @@ namespace IXSALIA.Monitor.NotificationManager
             {
                 Notification notification = converter.ConvertMessageToObject(message);
                 ProcessMessage(notification, header.DeliveryTag.ToString());
-                channel.BasicAck(header.DeliveryTag, false);
+                if (status == ServiceStatus.Stopped)
+                    channel.BasicReject(header.DeliveryTag, true);
+                else
+                    channel.BasicAck(header.DeliveryTag, false);
             }
             catch (System.Exception e)
             {
@@ -108,7 +112,9 @@ namespace IXSALIA.Monitor.NotificationManager
                 // redelivered over and over.
                 channel.BasicReject(header.DeliveryTag, false);
             }
-            status = ServiceStatus.Active;
+            // Only the handler's own starting status turns Active; a status set by OnChange stays.
+            if (status == ServiceStatus.Busy)
+                status = ServiceStatus.Active;
         }
 
         private void ProcessMessage(Notification notification, string deliveryTag)
@@ -120,12 +126,13 @@ namespace IXSALIA.Monitor.NotificationManager
                 case ServiceStatus.Idle:
                 case ServiceStatus.Paused:
                 case ServiceStatus.Initialized:
-                    // While the service is idle, paused or initializing, this retries once a
-                    // second by recursion until the status changes. Each wait adds a stack frame.
-                    Thread.Sleep(1000);
+                    // While the service is idle, paused or initializing, this checks once a second
+                    // until the status changes, then processes the message once more.
+                    while (status == ServiceStatus.Idle || status == ServiceStatus.Paused || status == ServiceStatus.Initialized)
+                        Thread.Sleep(1000);
                     ProcessMessage(notification, deliveryTag);
                     break;
-                // Nothing is sent, but ConsumeMessage still acknowledges the message.
+                // Nothing is sent, and ConsumeMessage puts the message back on the queue.
                 case ServiceStatus.Stopped:
                     break;
                 case ServiceStatus.Active:
@@ -135,7 +142,21 @@ namespace IXSALIA.Monitor.NotificationManager
                         if (flag > ContentFlag.Open)
                             SendErrorNotification(ContentFlag.Blocked);
                         else
-                            client.SendAsync(notification, deliveryTag);
+                        {
+                            // Each send ends before the next message is taken, since the client
+                            // refuses a send while another is pending; the completion callback
+                            // reports its outcome.
+                            Exception error = null;
+                            try
+                            {
+                                client.Send(notification);
+                            }
+                            catch (Exception e)
+                            {
+                                error = e;
+                            }
+                            SendCompletedCallback(client, new AsyncCompletedEventArgs(error, false, deliveryTag));
+                        }
                     break;
             }
         }
@@ -170,8 +191,8 @@ namespace IXSALIA.Monitor.NotificationManager
 
         private bool isOutgoingCheck(MailAddress address)
         {
-            // This is an exact, case-sensitive match on the host part of the address.
-            return !SafeHostList.Contains(address.Host);
+            // Host names match whatever their case.
+            return !SafeHostList.Contains(address.Host, StringComparer.OrdinalIgnoreCase);
         }
        
         #region IDisposable Members
@@ -209,7 +230,7 @@ namespace IXSALIA.Monitor.NotificationManager
 
             if (e.Cancelled)
               Logger.Write(string.Format("The message {0} has been cancelled",deliveryTag), LogType.Info);
-            if(e.Error != null)
+            else if(e.Error != null)
                 Logger.Write(string.Format("The message {0} encountered an error during transmission, {1}", deliveryTag, e.Error), LogType.Error);
             else
                 Logger.Write(string.Format("the message {0} was successfully delivered", deliveryTag), LogType.Debug);

@@ -9,8 +9,8 @@ namespace IXSALIA.Monitor.NotificationService
     public partial class Controller
     {
         /// <summary>
-        /// Does nothing while a receiver is held. Consuming blocks this call until the receiver's
-        /// channels close; any failure goes to Interpret.
+        /// Does nothing while a receiver is held. The receiver consumes on its own threads; any
+        /// failure to start it goes to Interpret.
         /// </summary>
         public void Start()
         {

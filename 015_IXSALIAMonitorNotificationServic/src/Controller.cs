@@ -97,7 +97,7 @@ namespace IXSALIA.Monitor.NotificationService
             this.receiver = null;
             this.SendStatusEvent(IXSALIA.Utilities.Service.Controller.ServiceStatus.Stopped);
             if (this.mh != null) this.mh.Dispose();
-            // Closing the gateway's and the logger's connections ends the consuming Start; the
+            // Closing the gateway's and the logger's connections ends the receiver's workers; the
             // next Start opens new ones.
             if (this.GatewayFactory != null) ((IDisposable)this.GatewayFactory).Dispose();
             this.GatewayFactory = null;
@@ -152,14 +152,14 @@ namespace IXSALIA.Monitor.NotificationService
         }
 
         /// <summary>
-        /// Blocks the calling thread, retrying Start every 10 seconds for as long as the status is
-        /// not Stopped, so only Stop ends the loop.
+        /// Blocks the calling thread, retrying Start every 10 seconds until a receiver is running
+        /// or the status is Stopped.
         /// </summary>
         public void Recover(Exception e)
         {
             logger.Write("Service entered Recovery Mode ", LogType.Information);
             SendStatusEvent(IXSALIA.Utilities.Service.Controller.ServiceStatus.Recovering);
-            while (this.status != ServiceStatus.Stopped)
+            while (this.status != ServiceStatus.Stopped && this.receiver == null)
             {
                 Thread.Sleep(10000);
                 Start();

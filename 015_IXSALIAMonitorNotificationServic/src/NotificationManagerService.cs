@@ -16,7 +16,7 @@ namespace IXSALIA.Monitor.NotificationService
             c = new Controller();
             this.ServiceName = "NotificationManagerService";
             this.CanPauseAndContinue = true;
-            // The controller's Start blocks while it consumes, so it runs on its own thread.
+            // The controller's Start blocks while it recovers, so it runs on its own thread.
             this.serviceThread = new Thread(c.Start);
         }
 

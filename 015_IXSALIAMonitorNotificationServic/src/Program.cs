@@ -10,7 +10,7 @@ namespace IXSALIA.Monitor.NotificationService
         /// <summary>
         /// The /install, /uninstall and /service switches are matched case-insensitively; /service
         /// hands the NotificationManagerService to the service host. With no matching switch the
-        /// controller is built and started in-process.
+        /// controller is built and started in-process, which runs until it is ended.
         /// </summary>
         static void Main(string[] args)
         {
@@ -30,6 +30,7 @@ namespace IXSALIA.Monitor.NotificationService
             {
                 Controller service = new Controller();
                 service.Start();
+                System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
             }
         }
 

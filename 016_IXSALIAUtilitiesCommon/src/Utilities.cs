@@ -36,7 +36,7 @@ namespace IXSALIA.Utilities.Common
             {
                 // When the key is missing or empty, defaultValue is saved to the executable's
                 // config file before any throw, so the file gains an editable entry even when this
-                // call throws.
+                // call throws; otherwise defaultValue is returned.
                 Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
                 config.AppSettings.Settings.Add(key, defaultValue);
                 config.Save(ConfigurationSaveMode.Modified);
@@ -44,6 +44,7 @@ namespace IXSALIA.Utilities.Common
                 {
                     throw new ConfigurationErrorsException(string.Format("couldn't read the configuration key.  Please add a value to config key {0} in your configuration file", key));
                 }
+                value = defaultValue;
 
             }
             return value;

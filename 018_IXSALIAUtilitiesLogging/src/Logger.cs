@@ -28,12 +28,13 @@ namespace IXSALIA.Utilities.Logging
                     LOG_KEY_NAME));
         }
         /// <summary>
-        /// Takes an existing gateway object.
+        /// Takes an existing gateway object; the publisher's name comes from the configuration file.
         /// </summary>
         /// <param name="gateway"></param>
         public Logger(IGatewayFactory gateway)
         {
             _gf = gateway;
+            _publisherName = ConfigurationManager.AppSettings[LOG_KEY_NAME];
         }
         ~Logger()
         {

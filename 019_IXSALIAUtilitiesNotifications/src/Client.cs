@@ -55,7 +55,7 @@ namespace IXSALIA.Utilities.Notifications
         /// </summary>
         internal void Dispose(bool disposing)
         {
-            if (disposing)
+            if (disposing && gf != null)
             {
                 gf.Dispose();
             }

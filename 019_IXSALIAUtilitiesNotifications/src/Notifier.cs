@@ -50,8 +50,8 @@ namespace IXSALIA.Utilities.Notifications
 
         private void Dispose(bool disposing)
         {
-            // Disposing releases the Client and with it the shared gateway factory.
-            if (disposing) server.Dispose();
+            // Disposing releases the Client and with it the shared gateway factory, once.
+            if (disposing && server != null) server.Dispose();
             server = null;
         }
     }

@@ -78,11 +78,15 @@ namespace GatewayTests
             TestBus.Publish("orders", "order.uk.GAP", "<order />");
             TestBus.Publish("orders", "order.uk.GAP", "<order />", properties => properties.ContentEncoding = "no-such-charset");
             var factory = new GatewayFactory();
-            Task.Run(() => factory.GetAsyncReceiver("orderReceiver", new MessageBusPublisher.MessageProcessor(manager).ConsumeMessage));
+            var receiving = Task.Run(() => factory.GetAsyncReceiver("orderReceiver", new MessageBusPublisher.MessageProcessor(manager).ConsumeMessage));
             try
             {
+                // The receiver is handed back while it consumes, and Stop ends its workers.
+                Assert.IsTrue(receiving.Wait(5000));
                 // The unreadable message comes back after each failure.
                 Assert.IsTrue(TestBus.WaitFor(() => manager.Count > 1));
+                receiving.Result.Stop();
+                Assert.AreEqual(0u, TestBus.Consumers("orderQueue"));
             }
             finally
             {

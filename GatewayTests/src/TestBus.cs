@@ -25,6 +25,13 @@ namespace GatewayTests
                 return channel.QueueDeclarePassive(queue).MessageCount;
         }
 
+        public static uint Consumers(string queue)
+        {
+            using (IConnection connection = Connect())
+            using (IModel channel = connection.CreateModel())
+                return channel.QueueDeclarePassive(queue).ConsumerCount;
+        }
+
         /// <summary>Takes and acks every message waiting on the queue.</summary>
         public static List<BasicGetResult> Drain(string queue)
         {

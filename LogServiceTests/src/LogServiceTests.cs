@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using GatewayTests;
 using IXSALIA.Infrastructure.Gateway;
@@ -91,13 +92,53 @@ namespace LogServiceTests
         }
 
         [TestMethod]
+        public void RunningStateReceivesAgainAfterPauseAndContinue()
+        {
+            var state = new RunningState();
+            try
+            {
+                state.Start();
+                state.Pause();
+                state.Continue();
+                string text = "after continue " + Guid.NewGuid();
+                TestBus.Publish("logs", "Tests.Running", text, properties => properties.Headers = new Dictionary<string, object> { { "LogLevel", 1 } });
+                Assert.IsTrue(TestBus.WaitFor(() => Read(@"/tmp/IXSALIA/Tests\Tests\Running.log").Contains("INFO  " + text)));
+            }
+            finally
+            {
+                state.Dispose();
+            }
+        }
+
+        [TestMethod]
+        public void AnAbandonedRunningStateLeavesLoggingOn()
+        {
+            log4net.ILog log = Logger.Get("Tests.Abandoned");
+            Abandon();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            string text = Guid.NewGuid().ToString();
+            log.Info(text);
+            StringAssert.Contains(Read(@"/tmp/IXSALIA/Tests\Tests\Abandoned.log"), text);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void Abandon()
+        {
+            new RunningState();
+        }
+
+        [TestMethod]
         public void StateControllerRecoversFromAnError()
         {
-            var factory = new FailingOnceFactory();
+            var factory = new FailingFactory(new InvalidOperationException("the bus refused the receiver"), 2);
             new ServiceStateController(factory).Start();
-            CollectionAssert.AreEqual(new[] { StateEvent.Started, StateEvent.Errored, StateEvent.Diagnosed, StateEvent.Recovered, StateEvent.Started }, events.Select(e => e.state).ToArray());
+            Assert.IsTrue(TestBus.WaitFor(() => factory.Calls == 3));
+            StateEvent[] attempt = { StateEvent.Started, StateEvent.Errored, StateEvent.Diagnosed, StateEvent.Recovered };
+            CollectionAssert.AreEqual(attempt.Concat(attempt).Concat(new[] { StateEvent.Started }).ToArray(), events.Select(e => e.state).ToArray());
             Assert.AreEqual(Diagnostic.Unknown, events[2].stateDetails);
-            Assert.AreEqual(2, factory.Calls);
+            // A retry does not nest inside the one before.
+            Assert.AreEqual(factory.Frames[1], factory.Frames[2]);
         }
 
         [TestMethod]
@@ -127,6 +168,16 @@ namespace LogServiceTests
             // Once the window is older than 10 minutes the count starts again.
             typeof(Stopwatch).GetField("elapsed", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(controller.Timer, TimeSpan.FromMinutes(11).Ticks);
             Assert.AreEqual("Unknown", controller.Diagnosis(new Exception("boom")));
+        }
+
+        [TestMethod]
+        public void ControllerRetriesABusErrorOnAFreshStack()
+        {
+            var factory = new FailingFactory(new BrokerUnreachableException(null), 2);
+            new Controller(factory).Start();
+            Assert.IsTrue(TestBus.WaitFor(() => factory.Calls == 3));
+            // A long outage does not nest one retry inside another.
+            Assert.AreEqual(factory.Frames[1], factory.Frames[2]);
         }
 
         [TestMethod]
@@ -187,13 +238,27 @@ namespace LogServiceTests
             }
         }
 
-        private class FailingOnceFactory : IGatewayFactory
+        private class FailingFactory : IGatewayFactory
         {
-            public int Calls;
+            public readonly List<int> Frames = new List<int>();
+            private readonly Exception error;
+            private readonly int failures;
+
+            public FailingFactory(Exception error, int failures)
+            {
+                this.error = error;
+                this.failures = failures;
+            }
+
+            public int Calls
+            {
+                get { return Frames.Count; }
+            }
 
             public IAsyncConsumerProcessor GetAsyncReceiver(string ReceiverName, MessageConsumer handler)
             {
-                if (Calls++ == 0) throw new InvalidOperationException("the bus refused the receiver");
+                Frames.Add(new StackTrace().FrameCount);
+                if (Frames.Count <= failures) throw error;
                 return null;
             }
 

@@ -98,7 +98,11 @@ namespace IXSALIA.Monitor.LogService.States
             if (receiver != null)
                 receiver.Stop();
             mh.Dispose();
-            ((IDisposable)GatewayFactory).Dispose();
+            if (GatewayFactory != null)
+                ((IDisposable)GatewayFactory).Dispose();
+            // Start opens a new factory and receiver after a Stop or Pause.
+            GatewayFactory = null;
+            receiver = null;
         }
 
         /// <summary>
@@ -123,9 +127,9 @@ namespace IXSALIA.Monitor.LogService.States
         }
         protected void Dispose(bool disposing)
         {
-            // On a repeated call, the guard skips the shutdown steps, but the fields below are
-            // still cleared.
-            if (!disposed) {
+            // On a repeated call, or from the finalizer, the guard skips the shutdown steps, but the
+            // fields below are still cleared.
+            if (disposing && !disposed) {
                 if (receiver != null)
                     receiver.Stop();
                 if (GatewayFactory != null)
