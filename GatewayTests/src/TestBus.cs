@@ -20,16 +20,19 @@ namespace GatewayTests
 
         public static uint Count(string queue)
         {
-            using (IConnection connection = Connect())
-            using (IModel channel = connection.CreateModel())
-                return channel.QueueDeclarePassive(queue).MessageCount;
+            return Declared(queue).MessageCount;
         }
 
         public static uint Consumers(string queue)
         {
+            return Declared(queue).ConsumerCount;
+        }
+
+        private static QueueDeclareOk Declared(string queue)
+        {
             using (IConnection connection = Connect())
             using (IModel channel = connection.CreateModel())
-                return channel.QueueDeclarePassive(queue).ConsumerCount;
+                return channel.QueueDeclarePassive(queue);
         }
 
         /// <summary>Takes and acks every message waiting on the queue.</summary>
