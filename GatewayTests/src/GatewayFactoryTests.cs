@@ -36,7 +36,7 @@ namespace GatewayTests
                 "<configuration />",
                 "<configuration>" + SectionType + "<AMQPConnection><ConnectionSettings><ConnectionList /></ConnectionSettings></AMQPConnection></configuration>",
             };
-            string build = Path.GetDirectoryName(TestBus.Program("001_SimpleAsyncReceiver", "SimpleAsyncReceiver.exe"));
+            string build = Path.GetDirectoryName(TestBus.Program("SimpleAsyncReceiver", "SimpleAsyncReceiver.exe"));
             foreach (string configuration in configurations)
             {
                 // A copy of the receiver program reads each configuration as its own file.
@@ -87,7 +87,7 @@ namespace GatewayTests
         [TestMethod]
         public void GatewayManagerExampleGetsBothTextsBack()
         {
-            string output = TestBus.Run("009_SampleConfigurationAMQPGateway/Example", "Sample.Configuration.AMQP.Example.exe");
+            string output = TestBus.Run("Sample.Configuration.AMQP/Example", "Sample.Configuration.AMQP.Example.exe");
             Assert.AreEqual("first sample text\nsecond sample text\n", output);
             Assert.AreEqual(0u, TestBus.Count("sampleQueue"));
         }

@@ -31,7 +31,7 @@ namespace GatewayTests
         {
             TestBus.Publish("orders", "order.test", "first");
             TestBus.Publish("orders", "order.test", "second");
-            var receiver = TestBus.Start("001_SimpleAsyncReceiver", "SimpleAsyncReceiver.exe");
+            var receiver = TestBus.Start("SimpleAsyncReceiver", "SimpleAsyncReceiver.exe");
             try
             {
                 Assert.IsTrue(TestBus.WaitFor(() => TestBus.Count("orderQueue") == 0));
@@ -49,7 +49,7 @@ namespace GatewayTests
         [TestMethod]
         public void HelloWorldPublishesLogsAndReportsEachPass()
         {
-            Assert.IsTrue(TestBus.RunUntil("004_HelloWorldSampleApp", "HelloWorld_SampleApp.exe", () => TestBus.Count("notificationQueue") > 0));
+            Assert.IsTrue(TestBus.RunUntil("HelloWorld_SampleApp", "HelloWorld_SampleApp.exe", () => TestBus.Count("notificationQueue") > 0));
             BasicGetResult order = TestBus.Drain("orderQueue").First();
             Assert.AreEqual("Hello world", TestBus.Text(order));
             Assert.AreEqual("text/plain", order.BasicProperties.ContentType);
@@ -65,10 +65,10 @@ namespace GatewayTests
         [TestMethod]
         public void MessageBusPublisherTransmitsTheDummyFile()
         {
-            Assert.IsTrue(TestBus.RunUntil("006_MessageBusPublisher", "MessageBusPublisher.exe", () => TestBus.Count("orderQueue") > 0));
+            Assert.IsTrue(TestBus.RunUntil("MessageBusPublisher", "MessageBusPublisher.exe", () => TestBus.Count("orderQueue") > 0));
             BasicGetResult order = TestBus.Drain("orderQueue").First();
             Assert.AreEqual("order.uk.GAP", order.RoutingKey);
-            Assert.AreEqual(File.ReadAllText(Path.Combine(TestBus.Root, "006_MessageBusPublisher", "order.xml")), TestBus.Text(order));
+            Assert.AreEqual(File.ReadAllText(Path.Combine(TestBus.Root, "MessageBusPublisher", "order.xml")), TestBus.Text(order));
         }
 
         [TestMethod]
@@ -103,11 +103,11 @@ namespace GatewayTests
         {
             for (int i = 0; i < 3; i++)
                 TestBus.Publish("logs", "Tests.RabbitClient", "entry " + i);
-            string output = TestBus.Run("008_RabbitClientTest", "RabbitClient_Test.exe");
+            string output = TestBus.Run("RabbitClient_Test", "RabbitClient_Test.exe");
             Assert.AreEqual(3, Regex.Matches(output, "acknowledged message").Count);
             StringAssert.Contains(output, "to process 3 messages");
             Assert.AreEqual(0u, TestBus.Count("logQueue"));
-            StringAssert.Contains(TestBus.Run("008_RabbitClientTest", "RabbitClient_Test.exe"), "It took an average of 0 milli seconds to process 0 messages");
+            StringAssert.Contains(TestBus.Run("RabbitClient_Test", "RabbitClient_Test.exe"), "It took an average of 0 milli seconds to process 0 messages");
         }
 
         private class RecordingExceptionManager : IExceptionManager

@@ -49,8 +49,8 @@ namespace LogServiceTests
         {
             const string file = "/tmp/IXSALIA/Logs/Utilities/Integration/Test.log";
             int before = Lines(file, "INFO  test message");
-            Process service = TestBus.Start("013_IXSALIAMonitorLogService", "IXSALIA.Monitor.LogService.exe");
-            Process test = TestBus.Start("002_UtilitiesIntegrationTest", "Utilities.Integration.Test.exe");
+            Process service = TestBus.Start("IXSALIA.Monitor.LogService", "IXSALIA.Monitor.LogService.exe");
+            Process test = TestBus.Start("Utilities.Integration.Test", "Utilities.Integration.Test.exe");
             try
             {
                 Assert.IsTrue(TestBus.WaitFor(() => Lines(file, "INFO  test message") >= before + 2));
@@ -65,7 +65,7 @@ namespace LogServiceTests
         [TestMethod]
         public void IntegrationTestLogsAtInformationEachSecond()
         {
-            Assert.IsTrue(TestBus.RunUntil("002_UtilitiesIntegrationTest", "Utilities.Integration.Test.exe", () => TestBus.Count("logQueue") >= 2));
+            Assert.IsTrue(TestBus.RunUntil("Utilities.Integration.Test", "Utilities.Integration.Test.exe", () => TestBus.Count("logQueue") >= 2));
             foreach (var entry in TestBus.Drain("logQueue"))
             {
                 Assert.AreEqual("test message", TestBus.Text(entry));
@@ -77,7 +77,7 @@ namespace LogServiceTests
         [TestMethod]
         public void LogManagerServiceRunsUnderTheServiceHost()
         {
-            Process service = TestBus.Start("013_IXSALIAMonitorLogService", "IXSALIA.Monitor.LogService.exe", "/service", true);
+            Process service = TestBus.Start("IXSALIA.Monitor.LogService", "IXSALIA.Monitor.LogService.exe", "/service", true);
             try
             {
                 string text = "service entry " + Guid.NewGuid();
