@@ -98,7 +98,7 @@ namespace IXSALIA.Monitor.LogService
             mh.Dispose();
             // The next Start opens a new factory; Stop may come before Start has made one.
             if (GatewayFactory != null)
-                ((IDisposable)GatewayFactory).Dispose();
+                GatewayFactory.Dispose();
             GatewayFactory = null;
         }
 

@@ -59,7 +59,7 @@ namespace IXSALIA.Monitor.LogService
         /// </summary>
         private void ServiceStateBase_StatusChanged(object sender, IXSALIA.Utilities.Service.Controller.EventArgs<StateEventArgs> e)
         {
-            StateEventArgs arg = (StateEventArgs) e.EventData;    
+            StateEventArgs arg = e.EventData;    
             switch (arg.state)
             {
                 case StateEvent.Errored:

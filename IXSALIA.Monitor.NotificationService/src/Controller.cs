@@ -99,7 +99,7 @@ namespace IXSALIA.Monitor.NotificationService
             if (this.mh != null) this.mh.Dispose();
             // Closing the gateway's and the logger's connections ends the receiver's workers; the
             // next Start opens new ones.
-            if (this.GatewayFactory != null) ((IDisposable)this.GatewayFactory).Dispose();
+            if (this.GatewayFactory != null) this.GatewayFactory.Dispose();
             this.GatewayFactory = null;
             if (this.logger != null) this.logger.Dispose();
         }

@@ -74,7 +74,7 @@ namespace IXSALIA.Utilities.Logging
             if (disposing && !disposed)
             {
                 // get completely rid of gateway.
-                ((IDisposable)_gf).Dispose();
+                _gf.Dispose();
             }
             disposed = true;
             _gf = null;

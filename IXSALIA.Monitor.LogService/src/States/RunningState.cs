@@ -99,7 +99,7 @@ namespace IXSALIA.Monitor.LogService.States
                 receiver.Stop();
             mh.Dispose();
             if (GatewayFactory != null)
-                ((IDisposable)GatewayFactory).Dispose();
+                GatewayFactory.Dispose();
             // Start opens a new factory and receiver after a Stop or Pause.
             GatewayFactory = null;
             receiver = null;
@@ -133,7 +133,7 @@ namespace IXSALIA.Monitor.LogService.States
                 if (receiver != null)
                     receiver.Stop();
                 if (GatewayFactory != null)
-                    ((IDisposable)GatewayFactory).Dispose();
+                    GatewayFactory.Dispose();
                 // This shuts down log4net for the whole process. The diagnostic and recovery
                 // states share this logger, so their logging stops too.
                 log4net.LogManager.Shutdown();
