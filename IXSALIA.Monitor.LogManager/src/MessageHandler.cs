@@ -20,7 +20,7 @@ namespace IXSALIA.Monitor.LogManager
         public void ConsumeMessage(Message message,RabbitMQ.Client.IModel channel,DeliveryHeader header)
         {
             string logContent = MessageToStringConverter.Convert(message);
-            IXSALIA.Utilities.Logging.LogType level = (IXSALIA.Utilities.Logging.LogType)message.Properties.Headers["LogLevel"];  
+            IXSALIA.Utilities.Logging.LogType level = (IXSALIA.Utilities.Logging.LogType)message.Properties.Headers[IXSALIA.Utilities.Logging.Converter.LogPropertiesStandards.LogLevelPropertyName];  
             string loggerName=String.IsNullOrWhiteSpace(message.RoutingKey) ? "noNameLog" : message.RoutingKey;
             log4net.ILog logger = Logger.Get(loggerName);
             write(level, logContent, logger);

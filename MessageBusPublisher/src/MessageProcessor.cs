@@ -77,7 +77,7 @@ namespace MessageBusPublisher
             {
                 // A message without a content encoding is decoded as UTF-8; an unknown encoding
                 // name throws.
-                Encoding TextEncoding = System.Text.Encoding.GetEncoding(message.Properties.ContentEncoding ?? "utf-8");
+                Encoding TextEncoding = System.Text.Encoding.GetEncoding(message.Properties.ContentEncoding ?? _defaultCharSet);
                 MemoryStream ms = new MemoryStream(message.Body);
                 StreamReader sr = new StreamReader(ms, TextEncoding, false);
                 postBackData = sr.ReadToEnd();

@@ -22,7 +22,7 @@ namespace IXSALIA.Infrastructure.Gateway.Converter
                 // A missing ContentEncoding falls back to UTF-8, the same default
                 // StringToMessageConverter writes; an unknown encoding name makes GetEncoding
                 // throw.
-                Encoding enc = Encoding.GetEncoding(message.Properties.ContentEncoding ?? "utf-8");
+                Encoding enc = Encoding.GetEncoding(message.Properties.ContentEncoding ?? StringToMessageConverter._defaultCharSet);
 
                 MemoryStream stream = new MemoryStream(message.Body);
 
