@@ -83,11 +83,11 @@ namespace IXSALIA.Monitor.LogManager
         public static ILog Get(string name)
         {
             ILog logger = log4net.LogManager.GetLogger(name) ;
-            log4net.Repository.Hierarchy.Logger hh = (log4net.Repository.Hierarchy.Logger)logger.Logger;
-            if (hh.GetAppender(name) == null) {
-                hh.RemoveAllAppenders();
-                hh.AddAppender(CreateAppender(name));
-                hh.Level = Level.All;
+            log4net.Repository.Hierarchy.Logger hierarchyLogger = (log4net.Repository.Hierarchy.Logger)logger.Logger;
+            if (hierarchyLogger.GetAppender(name) == null) {
+                hierarchyLogger.RemoveAllAppenders();
+                hierarchyLogger.AddAppender(CreateAppender(name));
+                hierarchyLogger.Level = Level.All;
             }
             return logger;
         }    

@@ -25,7 +25,7 @@ namespace IXSALIA.Monitor.LogService
             InitializeComponent();
         }
 
-        private void serviceProcessInstaller1_AfterInstall(object sender, System.Configuration.Install.InstallEventArgs e)
+        private void LogServiceProcessInstaller_AfterInstall(object sender, System.Configuration.Install.InstallEventArgs e)
         {
 
         }
@@ -58,7 +58,7 @@ namespace IXSALIA.Monitor.LogService
             this.LogServiceProcessInstaller.Account = ServiceAccount.NetworkService;
             this.LogServiceProcessInstaller.Password = null;
             this.LogServiceProcessInstaller.Username = null;
-            this.LogServiceProcessInstaller.AfterInstall += new InstallEventHandler(serviceProcessInstaller1_AfterInstall);
+            this.LogServiceProcessInstaller.AfterInstall += new InstallEventHandler(LogServiceProcessInstaller_AfterInstall);
 
             this.LogServiceInstaller.ServiceName = "LogManagerService";
             this.LogServiceInstaller.StartType = ServiceStartMode.Automatic;

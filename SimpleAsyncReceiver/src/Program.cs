@@ -8,10 +8,10 @@ namespace SimpleAsyncReceiver
     {
         static void Main(string[] args)
         {
-            var processer = new MessageProcessor();
+            var processor = new MessageProcessor();
             using (var gatewayFactory = new GatewayFactory())
             {
-                gatewayFactory.GetAsyncReceiver("orderReceiver",processer.ConsumeMessage);
+                gatewayFactory.GetAsyncReceiver("orderReceiver",processor.ConsumeMessage);
                 // The receiver consumes on its own threads until the program is ended.
                 System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
             }
