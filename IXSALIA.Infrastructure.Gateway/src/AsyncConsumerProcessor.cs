@@ -47,8 +47,7 @@ namespace IXSALIA.Infrastructure.Gateway
                 _channels.Add(channel);
                 // The channel is captured per iteration so each task consumes on the channel
                 // created for it.
-                var _task = System.Threading.Tasks.Task.Factory.StartNew(() => MessageProcessor.MessageReceiver(channel, Queue, _handler));
-                _tasks.Add(_task);
+                _tasks.Add(System.Threading.Tasks.Task.Factory.StartNew(() => MessageProcessor.MessageReceiver(channel, Queue, _handler)));
             }
             // The constructor returns while the workers consume, so the caller can Stop them.
         }

@@ -9,8 +9,7 @@ namespace IXSALIA.Utilities.Common
     {
         public static string GetMyProgramFullName()
         {
-            System.Reflection.Assembly executingAssembly = System.Reflection.Assembly.GetEntryAssembly();
-            return executingAssembly.FullName.Split(',')[0];
+            return System.Reflection.Assembly.GetEntryAssembly().FullName.Split(',')[0];
 
         }
 

@@ -15,7 +15,7 @@ namespace Utilities.Integration.Test
                 {
                     do
                     {
-                        logger.Write(string.Format("test message"), LogType.Information);
+                        logger.Write("test message", LogType.Information);
                         // The loop body runs before the first key check, so at least one message
                         // is always written; a pending key is only seen after the sleep.
                         Thread.Sleep(1000);
